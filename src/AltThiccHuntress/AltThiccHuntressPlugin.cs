@@ -4,7 +4,6 @@ using EnigmaticThunder.Util;
 using MonoMod.RuntimeDetour;
 using R2API.Utils;
 using RoR2;
-using RoR2.Projectile;
 using System;
 using System.Reflection;
 using UnityEngine;
