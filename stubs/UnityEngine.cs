@@ -154,9 +154,10 @@ public class AssetBundle : Object
             string line;
             while ((line = reader.ReadLine()) != null)
             {
-                if (line.Trim().Length > 0 && !line.StartsWith("#"))
+                string assetName = line.Trim();
+                if (assetName.Length > 0 && !assetName.StartsWith("#"))
                 {
-                    bundle.assetNames.Add(line.Trim());
+                    bundle.assetNames.Add(assetName);
                 }
             }
         }
