@@ -49,10 +49,10 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
         // Hooked rather than set once so the skin names are reapplied every time a language
         // reloads its strings.
-        MethodInfo setStringsInfo = typeof(Language).GetMethod("LoadStrings");
+        MethodInfo loadStringsInfo = typeof(Language).GetMethod("LoadStrings");
         // The hook object is never stored; it stays applied for the rest of the session.
-        Hook LanguageLoadStrings = new Hook(setStringsInfo, typeof(AltThiccHuntressPlugin).GetMethod(nameof(AltThiccHuntressPlugin.LanguageLoadStrings), BindingFlags.NonPublic | BindingFlags.Static));
-        LanguageLoadStrings.Apply();
+        Hook hookLoadStrings = new Hook(loadStringsInfo, typeof(AltThiccHuntressPlugin).GetMethod(nameof(AltThiccHuntressPlugin.LanguageLoadStrings), BindingFlags.NonPublic | BindingFlags.Static));
+        hookLoadStrings.Apply();
 
         ReplaceShaders();
     }
@@ -155,7 +155,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             // Includes inactive renderers so the fixed indices 1, 10 and 11 below refer to the
             // same renderers whether or not they are enabled.
-            Renderer[] rendererInfos = model.GetComponentsInChildren<Renderer>(true);
+            Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefIcon.png");
@@ -180,17 +180,17 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\AltHuntressMesh.mesh"),
-                        renderer = rendererInfos[10]
+                        renderer = renderers[10]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = null,
-                        renderer = rendererInfos[11]
+                        renderer = renderers[11]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\BowNewMesh.mesh"),
-                        renderer = rendererInfos[1]
+                        renderer = renderers[1]
                     }
             };
             Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
@@ -227,7 +227,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             GameObject model = modelLocator.modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
-            Renderer[] rendererInfos = model.GetComponentsInChildren<Renderer>(true);
+            Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefMonsoonIcon.png");
@@ -250,17 +250,17 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\AltHuntressMesh.mesh"),
-                        renderer = rendererInfos[10]
+                        renderer = renderers[10]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = null,
-                        renderer = rendererInfos[11]
+                        renderer = renderers[11]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\BowNewMesh.mesh"),
-                        renderer = rendererInfos[1]
+                        renderer = renderers[1]
                     }
             };
             Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
@@ -293,7 +293,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             GameObject model = modelLocator.modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
-            Renderer[] rendererInfos = model.GetComponentsInChildren<Renderer>(true);
+            Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefIcon.png");
@@ -313,17 +313,17 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\AltHuntressMeshEyes.mesh"),
-                        renderer = rendererInfos[10]
+                        renderer = renderers[10]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = null,
-                        renderer = rendererInfos[11]
+                        renderer = renderers[11]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\BowNewMesh.mesh"),
-                        renderer = rendererInfos[1]
+                        renderer = renderers[1]
                     }
             };
             Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
@@ -356,7 +356,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             GameObject model = modelLocator.modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
-            Renderer[] rendererInfos = model.GetComponentsInChildren<Renderer>(true);
+            Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefMonsoonIcon.png");
@@ -377,17 +377,17 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\AltHuntressMeshEyes.mesh"),
-                        renderer = rendererInfos[10]
+                        renderer = renderers[10]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = null,
-                        renderer = rendererInfos[11]
+                        renderer = renderers[11]
                     },
                     new SkinDef.MeshReplacement()
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\AltThiccHuntress\\Meshes\\BowNewMesh.mesh"),
-                        renderer = rendererInfos[1]
+                        renderer = renderers[1]
                     }
             };
             Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
