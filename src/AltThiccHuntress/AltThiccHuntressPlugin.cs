@@ -60,10 +60,10 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
     private void Awake()
     {
         // Default 1 selects the meshes ending in "Eyes"; 2 selects the plain meshes.
-        setVariation = base.Config.Bind<int>("Set Variation", "Set Huntress Helmet Variant", 1, "1) New Helmet / 2) Default Helmet");
+        setVariation = Config.Bind("Set Variation", "Set Huntress Helmet Variant", 1, "1) New Helmet / 2) Default Helmet");
 
         Instance = this;
-        InstanceLogger = base.Logger;
+        InstanceLogger = Logger;
     }
 
     private static void ReplaceShaders()
@@ -87,7 +87,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
     /// </summary>
     private static void LanguageLoadStrings(Action<Language> orig, Language self)
     {
-        orig.Invoke(self);
+        orig(self);
         // Language names are compared in lower case, so "EN" and "en" take the same branch.
         switch (self.name.ToLower())
         {
@@ -159,7 +159,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefIcon.png");
-            Skin.name = $"{skinName}";
+            Skin.name = skinName;
             // This is shown as-is, not looked up as a language token; the ALRIVIA_ token set in
             // LanguageLoadStrings is not used here.
             Skin.nameToken = "Bounty Hunter";
@@ -231,7 +231,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefMonsoonIcon.png");
-            Skin.name = $"{skinName}";
+            Skin.name = skinName;
             Skin.nameToken = "Ice Strider";
             Skin.rootObject = model;
             // Index 1 is read before the resize below, so it is still a vanilla skin and not the
@@ -297,7 +297,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefIcon.png");
-            Skin.name = $"{skinName}";
+            Skin.name = skinName;
             Skin.nameToken = "Bounty Hunter";
             Skin.rootObject = model;
             Skin.baseSkins = new SkinDef[]
@@ -360,7 +360,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
             Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefMonsoonIcon.png");
-            Skin.name = $"{skinName}";
+            Skin.name = skinName;
             Skin.nameToken = "Ice Strider";
             Skin.rootObject = model;
             Skin.baseSkins = new SkinDef[]
