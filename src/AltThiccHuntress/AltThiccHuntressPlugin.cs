@@ -51,7 +51,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         // reloads its strings.
         MethodInfo loadStringsInfo = typeof(Language).GetMethod("LoadStrings");
         // The hook object is never stored; it stays applied for the rest of the session.
-        Hook hookLoadStrings = new Hook(loadStringsInfo, typeof(AltThiccHuntressPlugin).GetMethod(nameof(AltThiccHuntressPlugin.LanguageLoadStrings), BindingFlags.NonPublic | BindingFlags.Static));
+        Hook hookLoadStrings = new Hook(loadStringsInfo, typeof(AltThiccHuntressPlugin).GetMethod(nameof(LanguageLoadStrings), BindingFlags.NonPublic | BindingFlags.Static));
         hookLoadStrings.Apply();
 
         ReplaceShaders();
@@ -117,7 +117,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
     {
         // Hooked only around skin creation and undone at the end, so SkinDefs created later in the
         // game keep their normal Awake.
-        Hook hookAwake = new Hook(typeof(SkinDef).GetMethod("Awake", BindingFlags.NonPublic | BindingFlags.Instance), typeof(AltThiccHuntressPlugin).GetMethod(nameof(AltThiccHuntressPlugin.Nothing), BindingFlags.NonPublic | BindingFlags.Static));
+        Hook hookAwake = new Hook(typeof(SkinDef).GetMethod("Awake", BindingFlags.NonPublic | BindingFlags.Instance), typeof(AltThiccHuntressPlugin).GetMethod(nameof(Nothing), BindingFlags.NonPublic | BindingFlags.Static));
         hookAwake.Apply();
         // Two separate ifs rather than if/else; only one can match, because the value is a single
         // int.
