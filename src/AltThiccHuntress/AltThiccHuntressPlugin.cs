@@ -157,25 +157,25 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             // same renderers whether or not they are enabled.
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
-            SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
-            Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefIcon.png");
-            Skin.name = skinName;
+            SkinDef skin = ScriptableObject.CreateInstance<SkinDef>();
+            skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefIcon.png");
+            skin.name = skinName;
             // This is shown as-is, not looked up as a language token; the ALRIVIA_ token set in
             // LanguageLoadStrings is not used here.
-            Skin.nameToken = "Bounty Hunter";
-            Skin.rootObject = model;
+            skin.nameToken = "Bounty Hunter";
+            skin.rootObject = model;
             // Built on the first vanilla skin, so renderers not replaced below keep its look.
-            Skin.baseSkins = new SkinDef[]
+            skin.baseSkins = new SkinDef[]
             {
                 skinController.skins[0]
             };
-            Skin.unlockableDef = null;
-            Skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
-            Skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
+            skin.unlockableDef = null;
+            skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
+            skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
 
             // A null mesh clears the renderer at index 11, hiding that part; the indices assume
             // the vanilla Huntress renderer order.
-            Skin.meshReplacements = new SkinDef.MeshReplacement[]
+            skin.meshReplacements = new SkinDef.MeshReplacement[]
             {
                     new SkinDef.MeshReplacement()
                     {
@@ -193,13 +193,13 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                         renderer = renderers[1]
                     }
             };
-            Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
-            Skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
+            skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
+            skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
 
             // Resizing swaps in a new array, so the catalog entry below must be pointed at it
             // again or the new skin is missing there.
             Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
-            skinController.skins[skinController.skins.Length - 1] = Skin;
+            skinController.skins[skinController.skins.Length - 1] = skin;
 
             // Keeps the catalog copy in step with the controller so the new skin can be selected
             // and looked up by index.
@@ -229,23 +229,23 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
-            SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
-            Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefMonsoonIcon.png");
-            Skin.name = skinName;
-            Skin.nameToken = "Ice Strider";
-            Skin.rootObject = model;
+            SkinDef skin = ScriptableObject.CreateInstance<SkinDef>();
+            skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressSkinDefMonsoonIcon.png");
+            skin.name = skinName;
+            skin.nameToken = "Ice Strider";
+            skin.rootObject = model;
             // Index 1 is read before the resize below, so it is still a vanilla skin and not the
             // one just added.
-            Skin.baseSkins = new SkinDef[]
+            skin.baseSkins = new SkinDef[]
             {
                 skinController.skins[0],
                     skinController.skins[1]
             };
-            Skin.unlockableDef = null;
-            Skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
-            Skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
+            skin.unlockableDef = null;
+            skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
+            skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
 
-            Skin.meshReplacements = new SkinDef.MeshReplacement[]
+            skin.meshReplacements = new SkinDef.MeshReplacement[]
             {
                     new SkinDef.MeshReplacement()
                     {
@@ -263,11 +263,11 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                         renderer = renderers[1]
                     }
             };
-            Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
-            Skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
+            skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
+            skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
 
             Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
-            skinController.skins[skinController.skins.Length - 1] = Skin;
+            skinController.skins[skinController.skins.Length - 1] = skin;
 
             BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(gameObject)] = skinController.skins;
         }
@@ -295,20 +295,20 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
-            SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
-            Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefIcon.png");
-            Skin.name = skinName;
-            Skin.nameToken = "Bounty Hunter";
-            Skin.rootObject = model;
-            Skin.baseSkins = new SkinDef[]
+            SkinDef skin = ScriptableObject.CreateInstance<SkinDef>();
+            skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefIcon.png");
+            skin.name = skinName;
+            skin.nameToken = "Bounty Hunter";
+            skin.rootObject = model;
+            skin.baseSkins = new SkinDef[]
             {
                 skinController.skins[0]
             };
-            Skin.unlockableDef = null;
-            Skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
-            Skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
+            skin.unlockableDef = null;
+            skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
+            skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
 
-            Skin.meshReplacements = new SkinDef.MeshReplacement[]
+            skin.meshReplacements = new SkinDef.MeshReplacement[]
             {
                     new SkinDef.MeshReplacement()
                     {
@@ -326,11 +326,11 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                         renderer = renderers[1]
                     }
             };
-            Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
-            Skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
+            skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
+            skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
 
             Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
-            skinController.skins[skinController.skins.Length - 1] = Skin;
+            skinController.skins[skinController.skins.Length - 1] = skin;
 
             BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(gameObject)] = skinController.skins;
 
@@ -358,21 +358,21 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
-            SkinDef Skin = ScriptableObject.CreateInstance<SkinDef>();
-            Skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefMonsoonIcon.png");
-            Skin.name = skinName;
-            Skin.nameToken = "Ice Strider";
-            Skin.rootObject = model;
-            Skin.baseSkins = new SkinDef[]
+            SkinDef skin = ScriptableObject.CreateInstance<SkinDef>();
+            skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\AltThiccHuntress\\Icons\\HuntressEyesSkinDefMonsoonIcon.png");
+            skin.name = skinName;
+            skin.nameToken = "Ice Strider";
+            skin.rootObject = model;
+            skin.baseSkins = new SkinDef[]
             {
                 skinController.skins[0],
                 skinController.skins[1]
             };
-            Skin.unlockableDef = null;
-            Skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
-            Skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
+            skin.unlockableDef = null;
+            skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
+            skin.rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
 
-            Skin.meshReplacements = new SkinDef.MeshReplacement[]
+            skin.meshReplacements = new SkinDef.MeshReplacement[]
             {
                     new SkinDef.MeshReplacement()
                     {
@@ -390,11 +390,11 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
                         renderer = renderers[1]
                     }
             };
-            Skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
-            Skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
+            skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
+            skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
 
             Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
-            skinController.skins[skinController.skins.Length - 1] = Skin;
+            skinController.skins[skinController.skins.Length - 1] = skin;
 
             BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(gameObject)] = skinController.skins;
 
