@@ -49,9 +49,8 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
         // Hooked rather than set once so the skin names are reapplied every time a language
         // reloads its strings.
-        MethodInfo loadStringsInfo = typeof(Language).GetMethod("LoadStrings");
         // The hook object is never stored; it stays applied for the rest of the session.
-        Hook hookLoadStrings = new Hook(loadStringsInfo, typeof(AltThiccHuntressPlugin).GetMethod(nameof(LanguageLoadStrings), BindingFlags.NonPublic | BindingFlags.Static));
+        Hook hookLoadStrings = new Hook(typeof(Language).GetMethod("LoadStrings"), typeof(AltThiccHuntressPlugin).GetMethod(nameof(LanguageLoadStrings), BindingFlags.NonPublic | BindingFlags.Static));
         hookLoadStrings.Apply();
 
         ReplaceShaders();
