@@ -148,9 +148,8 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         try
         {
             GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
-            ModelLocator modelLocator = gameObject.GetComponent<ModelLocator>();
 
-            GameObject model = modelLocator.modelTransform.gameObject;
+            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             // Includes inactive renderers so the fixed indices 1, 10 and 11 below refer to the
             // same renderers whether or not they are enabled.
@@ -222,9 +221,8 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         try
         {
             GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
-            ModelLocator modelLocator = gameObject.GetComponent<ModelLocator>();
 
-            GameObject model = modelLocator.modelTransform.gameObject;
+            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
@@ -288,9 +286,8 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         try
         {
             GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
-            ModelLocator modelLocator = gameObject.GetComponent<ModelLocator>();
 
-            GameObject model = modelLocator.modelTransform.gameObject;
+            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
@@ -351,9 +348,8 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         try
         {
             GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
-            ModelLocator modelLocator = gameObject.GetComponent<ModelLocator>();
 
-            GameObject model = modelLocator.modelTransform.gameObject;
+            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
