@@ -147,9 +147,9 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         string skinName = "HuntressSkinDef";
         try
         {
-            GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
+            GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
 
-            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
+            GameObject model = bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             // Includes inactive renderers so the fixed indices 1, 10 and 11 below refer to the
             // same renderers whether or not they are enabled.
@@ -201,7 +201,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
 
             // Keeps the catalog copy in step with the controller so the new skin can be selected
             // and looked up by index.
-            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(gameObject)] = skinController.skins;
+            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(bodyPrefab)] = skinController.skins;
         }
         catch (Exception e)
         {
@@ -220,9 +220,9 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         string skinName = "HuntressSkinDefMonsoon";
         try
         {
-            GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
+            GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
 
-            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
+            GameObject model = bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
@@ -266,7 +266,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
             skinController.skins[skinController.skins.Length - 1] = skin;
 
-            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(gameObject)] = skinController.skins;
+            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(bodyPrefab)] = skinController.skins;
         }
         catch (Exception e)
         {
@@ -285,9 +285,9 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         string skinName = "HuntressEyesSkinDef";
         try
         {
-            GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
+            GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
 
-            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
+            GameObject model = bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
@@ -328,7 +328,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
             skinController.skins[skinController.skins.Length - 1] = skin;
 
-            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(gameObject)] = skinController.skins;
+            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(bodyPrefab)] = skinController.skins;
 
         }
         catch (Exception e)
@@ -347,9 +347,9 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
         string skinName = "HuntressEyesSkinDefMonsoon";
         try
         {
-            GameObject gameObject = BodyCatalog.FindBodyPrefab(bodyName);
+            GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
 
-            GameObject model = gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
+            GameObject model = bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject;
             ModelSkinController skinController = model.GetComponent<ModelSkinController>();
             Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
 
@@ -391,7 +391,7 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
             Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
             skinController.skins[skinController.skins.Length - 1] = skin;
 
-            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(gameObject)] = skinController.skins;
+            BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(bodyPrefab)] = skinController.skins;
 
         }
         catch (Exception e)
