@@ -36,10 +36,9 @@ public class AltThiccHuntressPlugin : BaseUnityPlugin
     /// </summary>
     private void Start()
     {
-        var assembly = Assembly.GetExecutingAssembly();
         // The resource name is the default namespace plus the bundle file name; if it does not
         // match, the stream is null and loading the bundle fails.
-        using (var assetStream = assembly.GetManifestResourceStream("AltThiccHuntress.alriviaaltthicchuntress"))
+        using (var assetStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("AltThiccHuntress.alriviaaltthicchuntress"))
         {
             assetBundle = AssetBundle.LoadFromStream(assetStream);
         }
